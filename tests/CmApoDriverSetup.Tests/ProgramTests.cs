@@ -10,16 +10,18 @@ namespace CmApoDriverSetup.Tests
         internal static readonly string OutputFolder = AppDomain.CurrentDomain.BaseDirectory;
 
         /// <summary>
-        /// Runs a program of the test's output folder, or the copy of one, and returns what it
-        /// printed.
+        /// Runs a program with the pnputil.exe stand-in of the test's output folder on PATH, its
+        /// driver store in the given folder, and returns what the program printed.
         /// </summary>
-        internal static string Run(string exePath, string arguments)
+        internal static string Run(string exePath, string arguments, string store = "")
         {
             var info = new ProcessStartInfo(exePath, arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
+            info.EnvironmentVariables["PATH"] = OutputFolder + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+            info.EnvironmentVariables["PNPUTIL_STORE"] = store;
             using (Process process = Process.Start(info))
             {
                 string output = process.StandardOutput.ReadToEnd();
