@@ -113,9 +113,10 @@ namespace CmApoDriverSetup
             setup.UninstallComponent("Extension", "Apo\\01_EXTENSION");
             setup.UninstallComponent("Driver", "Driver");
 
-            // Try to start the `Audiosrv` service if it is not running.
+            // Try to start the `Audiosrv` service if it has stopped; one that is still stopping
+            // can't be started.
             service.Refresh();
-            if (service.Status != ServiceControllerStatus.Running)
+            if (service.Status == ServiceControllerStatus.Stopped)
             {
                 DebugMessageWriteLine("Starting the Audiosrv service...");
                 service.Start();

@@ -78,6 +78,7 @@ namespace CmApoDriverSetup
                     Console.WriteLine(line);
                     DebugMessageWriteLine(line);
                 }
+                reader.Close();
             }
             DebugMessageWriteLine(installName + " installation is complete.");
         }
@@ -136,6 +137,7 @@ namespace CmApoDriverSetup
                     Console.WriteLine(line);
                     DebugMessageWriteLine(line);
                 }
+                reader.Close();
             }
 
             DebugMessageWriteLine(uninsName + " uninstallation is complete.");
@@ -157,7 +159,7 @@ namespace CmApoDriverSetup
 
             run_process.Start();
             StreamReader reader = run_process.StandardOutput;
-            // The reader is returned after Close(); callers read from it afterwards.
+            // The reader is returned after Close(); callers read from it afterwards and close it.
             run_process.Close();
             return reader;
         }
@@ -222,6 +224,7 @@ namespace CmApoDriverSetup
                     }
                 }
             }
+            reader.Close();
 
             return items;
         }

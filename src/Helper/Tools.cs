@@ -47,6 +47,7 @@ namespace Helper
             if (key != null)
             {
                 var value = key.GetValue(lpValueName);
+                key.Close();
                 if (value == null)
                 {
                     return -1;
@@ -73,6 +74,7 @@ namespace Helper
             if (key != null)
             {
                 key.SetValue(lpValueName, data, RegistryValueKind.DWord);
+                key.Close();
             }
             else
             {
@@ -80,6 +82,7 @@ namespace Helper
                 if (key != null)
                 {
                     key.SetValue(lpValueName, data, RegistryValueKind.DWord);
+                    key.Close();
                 }
                 else
                 {
@@ -99,6 +102,7 @@ namespace Helper
             if (key != null)
             {
                 var value = key.GetValue(lpValueName);
+                key.Close();
                 if (value == null)
                 {
                     return "";
