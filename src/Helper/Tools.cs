@@ -74,7 +74,6 @@ namespace Helper
             if (key != null)
             {
                 key.SetValue(lpValueName, data, RegistryValueKind.DWord);
-                key.Close();
             }
             else
             {
@@ -82,13 +81,13 @@ namespace Helper
                 if (key != null)
                 {
                     key.SetValue(lpValueName, data, RegistryValueKind.DWord);
-                    key.Close();
                 }
                 else
                 {
                     return -1;
                 }
             }
+            key.Close();
             return 0;
         }
 
