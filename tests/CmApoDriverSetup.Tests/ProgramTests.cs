@@ -3,6 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// Mono has been seen to crash when test classes start programs and load classes on several
+// threads at once, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CmApoDriverSetup.Tests
 {
     public class ProgramTests
