@@ -9,13 +9,7 @@ namespace Helper
         public static bool IsWin11OrAbove()
         {
             string s_keyName = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion";
-            string ProductName = Registry.GetValue(s_keyName, "productName", "").ToString();
-            string ReleaseId = Registry.GetValue(s_keyName, "ReleaseId", "").ToString();
-            string Version = System.Environment.OSVersion.Version.ToString();
-            bool OS64 = System.Environment.Is64BitOperatingSystem;
-
             var currentBuild = Registry.GetValue(s_keyName, "CurrentBuildNumber", "").ToString();
-            var ubr = Registry.GetValue(s_keyName, "UBR", "").ToString();
             try
             {
                 // Windows 11 is identified by CurrentBuildNumber 22000 or higher, e.g. "22621"
