@@ -46,8 +46,7 @@ namespace Helper
                 {
                     return -1;
                 }
-                int Data = Convert.ToInt32(value);
-                return Data;
+                return Convert.ToInt32(value);
             }
             else
             {
